@@ -111,9 +111,9 @@ public partial class MainWindow : Window
         if (string.IsNullOrEmpty(Settings.hotfolder_path))
             Settings.hotfolder_path = Path.Combine(CallaVia.BusinessLogic.SettingsSystem.DataPath, "PDF_HOTFOLDER");
 
-        // Built from an empty map, so every installed printer gets a fresh object and a saved
-        // printer that Windows does not list is not added; if Windows cannot be read the list
-        // starts empty and the timer tries again.
+        // Built from an empty map, so every printer gets a fresh object and a saved printer that
+        // Windows does not list is shown as not connected; if Windows cannot be read only the saved
+        // printers and the hotfolder are listed and the timer tries again.
         printers = PrinterInventory.Build(new Dictionary<string, Printer>(),
             FindPrinterNames() ?? [], Settings.printers, HotfolderName);
         foreach (var printer in InListOrder(printers.Values))
@@ -546,7 +546,7 @@ public partial class MainWindow : Window
 
     /// <summary>
     /// Repaints each server row, then the overall dot and summary from ConnectionSummary, with a
-    /// tooltip of one line per address.
+    /// tooltip of one line per address, and tells ConnectedChanged whether all that is connected.
     /// </summary>
     void ShowConnections()
     {
@@ -554,6 +554,7 @@ public partial class MainWindow : Window
 
         var (state, summary) = ConnectionSummary.Describe(UiText.Current,
             connections.Select(c => (c.Address, c.State)).ToList());
+        ConnectedChanged?.Invoke(state == ConnectionState.Connected);
         StatusDot.Fill = BrushFor(state);
         StatusText.Text = summary;
         StatusText.ToolTip = connections.Count == 0? null
@@ -704,6 +705,11 @@ public partial class MainWindow : Window
         var ticks = Interlocked.Read(in lastJobTicks);
         return ticks == 0 ? null : new DateTime(ticks, DateTimeKind.Utc);
     }
+
+    /// <summary>
+    /// Raised by ShowConnections with whether the client as a whole is connected.
+    /// </summary>
+    public event Action<bool>? ConnectedChanged;
 
     /// <summary>
     /// Raised whenever the window hides to the tray.

@@ -88,6 +88,13 @@ public class Printer
             Shares = remaining.ToList();
     }
 
+    /// <summary>
+    /// One line per server, in the order given, naming each by its short name for the printer's
+    /// status.
+    /// </summary>
+    public IReadOnlyList<string> FindConnectionIssues(IReadOnlyList<string> servers) =>
+        servers.Select(ServerList.ShortName).ToList();
+
     /// <summary>Stops sharing this printer on a server and forgets its share name there.</summary>
     public void RemoveShare(string server) =>
         Shares = Shares.Where(share => !ServerList.Same(share.Server, server)).ToList();

@@ -1,8 +1,9 @@
 /*
- * Creates the WPF application, loads its XAML, makes it follow the system light or dark theme,
+ * Lets Velopack handle its install and update hooks, then creates the WPF application, loads its XAML, makes it follow the system light or dark theme,
  * then runs it.
  */
 using System.Windows;
+using Velopack;
 
 namespace CallaVia.PrintClient;
 
@@ -11,6 +12,8 @@ static class Program
     [STAThread]
     static void Main()
     {
+        // First, so that an installed copy answers Velopack's install and update hooks.
+        VelopackApp.Build().OnFirstRun(_ => App.FirstRun = true).Run();
         var app = new App();
         app.InitializeComponent();
         // Follow the operating system's light/dark setting.

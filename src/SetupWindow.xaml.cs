@@ -157,8 +157,8 @@ public partial class SetupWindow : Window
             var others = shared.Where((_, other) => other != i).Select(r => r.ShareName);
             // Each shared row's name is checked against every other shared row's name, skipping
             // its own index: with X, Y and Z shared, Y is checked against the names of X and Z.
-            var problem = ShareNames.Check(shared[i].ShareName, alsoShared: true, others);
-            if (problem != ShareNameProblem.Free)
+            var problem = ShareNames.Check(shared[i].ShareName, shared: true, others);
+            if (problem != ShareNameProblem.None)
             {
                 PrintersMessage.Text = $"{shared[i].PrinterName}: {UiText.Current.Explain(problem)}";
                 return;

@@ -14,7 +14,7 @@ namespace CallaVia.PrintClient;
 /// The Windows notification-area entry point, with an open and an exit item.
 /// A left click on the icon opens the program too.
 /// </summary>
-public sealed class TrayIcon : IDisposable
+public sealed partial class TrayIcon : IDisposable
 {
     private readonly TaskbarIcon _icon;
     private bool _hintShown;
@@ -52,6 +52,4 @@ public sealed class TrayIcon : IDisposable
         _hintShown = true;
         _icon.ShowBalloonTip(UiText.Current.AppTitle, UiText.Current.StillRunning, BalloonIcon.Info);
     }
-
-    public void Dispose() => _icon.Dispose();
 }

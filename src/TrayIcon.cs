@@ -1,14 +1,15 @@
 /*
  * Puts the client in the notification area: a left click brings the main window back, the
  * right-click menu is prepared before each opening, and SetConnected switches icon and tooltip
- * with the connection state. The tooltip also changes whenever the window hides to the tray.
+ * with the connection state. Whenever the window hides to the tray the tooltip changes and the
+ * still-running hint is shown (once).
  */
 using Hardcodet.Wpf.TaskbarNotification;
 
 namespace CallaVia.PrintClient;
 
 /// The notification-area icon — the only UI the client has besides its window.
-public sealed class TrayIcon
+public sealed partial class TrayIcon
 {
     readonly TaskbarIcon taskbar = new();
     readonly Icons icons = new();
@@ -18,6 +19,7 @@ public sealed class TrayIcon
     public TrayIcon(MainWindow window, Action openUpdates, Action closeApp)
     {
         this.window = window;
+        _icon = taskbar;
         menu = new TrayMenu(openUpdates, closeApp);
 
         taskbar.ToolTipText = "CallaVia Print Client";
@@ -26,6 +28,7 @@ public sealed class TrayIcon
         taskbar.TrayLeftMouseDown += (_, _) => window.ShowFromTray();
         taskbar.ContextMenuOpening += (_, _) => menu.PrepareToOpen();
         window.HiddenToTray += () => taskbar.ToolTipText = "CallaVia Print Client is running.";
+        window.HiddenToTray += ShowStillRunningHint;
     }
 
     public void SetConnected(bool connected)

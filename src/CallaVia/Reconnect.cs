@@ -2,7 +2,7 @@
  * Gives the wait before each reconnect attempt, doubling from five seconds and capped at one
  * minute.
  */
-namespace CallaVia.PrintClient.CallaVia;
+namespace CallaVia.PrintClient;
 
 public static class Reconnect
 {

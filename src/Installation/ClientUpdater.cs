@@ -18,11 +18,14 @@ public sealed class ClientUpdater(Func<int> pendingJobs, Func<DateTime?> lastJob
     /// </summary>
     static readonly TimeSpan QuietTime = TimeSpan.FromMinutes(2);
 
+    /// <summary>Where releases are published; its releases page is the tray's "App updates".</summary>
+    public const string Source = "https://github.com/example-owner/print-client";
+
     public Task RunAsync()
     {
         try
         {
-            var updater = new UpdateManager(new GithubSource("https://github.com/example-owner/print-client", null, false));
+            var updater = new UpdateManager(new GithubSource(Source, null, false));
             if (!updater.IsInstalled) return Task.CompletedTask; // a developer copy, not an update
             return CheckAsync(updater);
         }

@@ -111,6 +111,9 @@ public sealed class UiText
     public string PrinterNotConnected => Pick("Not connected", "Ikke tilsluttet");
     public string PrinterNotConnectedHelp => Pick("The printer is not connected to this PC. Its setup is kept until it is back.",
         "Printeren er ikke tilsluttet denne pc. Dens opsætning bliver gemt, til den er tilbage.");
+    public string NotConnected => Pick("Not connected to this PC", "Ikke tilsluttet denne pc");
+    public string SavedAsPdf => Pick("Saved as PDF in the folder", "Gemmes som PDF i mappen");
+    public string HiddenFromCallaVia => Pick("Hidden from CallaVia", "Skjult for CallaVia");
     public string RefreshPrinters => Pick("Look for new printers", "Søg efter nye printere");
     public string ServerAddressHelp => Pick("The address you log in to CallaVia with, e.g. lager.example",
         "Den adresse, I logger ind på CallaVia med, fx lager.example");
@@ -183,6 +186,13 @@ public sealed class UiText
     public string Version(string version) => $"Version {version}";
 
     public string ShareWith(string server) => Pick("Share with " + server, "Del med " + server);
+    public string SharedWith(string server) => Pick("Shared with " + server, "Delt med " + server);
+    /// <summary>
+    /// The first line of a connected printer's entry: on how many addresses it is shared, or not at
+    /// all.
+    /// </summary>
+    public string CountShared(int count) => count == 0 ? NotShared
+        : Pick("Shared with " + count + (count == 1 ? " address" : " addresses"), "Delt med " + count + (count == 1 ? " adresse" : " adresser"));
     /// <summary>
     /// The count is concatenated as is, so 3 gives "Connected to 3 CallaVia addresses".
     /// ConnectionSummary calls this only with two or more connections.

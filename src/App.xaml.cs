@@ -34,6 +34,7 @@ public partial class App : Application
         window = new MainWindow();
         tray = new TrayIcon(window, OpenUpdates, () => CloseApp(window));
         window.ConnectedChanged += tray.SetConnected;
+        tray.SetConnected(false); // nothing is connected before StartAsync
         window.Show();
         if (SetupGuide.IsNeeded(FirstRun, BL.SettingsSystem.PrintServiceSettings.servers))
             new SetupWindow(window) { Owner = window }.Show();

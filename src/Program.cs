@@ -1,6 +1,6 @@
 /*
- * Lets Velopack handle its install and update hooks, then creates the WPF application, loads its XAML, makes it follow the system light or dark theme,
- * then runs it.
+ * Lets Velopack answer its install and update hooks, then creates the WPF application, loads its
+ * XAML, makes it follow the system light or dark theme, then runs it.
  */
 using System.Windows;
 using Velopack;

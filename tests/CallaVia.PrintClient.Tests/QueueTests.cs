@@ -14,15 +14,16 @@ public class QueueTests
         var release = new TaskCompletionSource();
         var first = queue.EnqueueAsync(async () => { await release.Task; ran.Add(1); });
         queue.Enqueue(() => throw new InvalidOperationException("paper jam"));
+        _ = queue.EnqueueAsync(async () => { await Task.Yield(); throw new InvalidOperationException("no paper"); });
         var last = queue.EnqueueAsync(() => { ran.Add(3); return Task.CompletedTask; });
 
-        Assert.Equal(3, queues.Pending);
+        Assert.Equal(4, queues.Pending);
         Assert.Empty(ran);
         release.SetResult();
         await last.WaitAsync(TimeSpan.FromSeconds(10));
 
         Assert.Equal([1, 3], ran);
-        Assert.Equal("paper jam", Assert.Single(failures).Message);
+        Assert.Equal(["paper jam", "no paper"], failures.Select(failure => failure.Message));
         Assert.Equal(0, queues.Pending);
         Assert.True(first.IsCompleted);
     }

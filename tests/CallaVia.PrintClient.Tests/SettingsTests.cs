@@ -17,17 +17,18 @@ public sealed class SettingsTests : IDisposable
         Assert.Empty(settings.printers);
         Assert.Equal("", settings.hotfolder_path);
 
+        settings.hotfolder_path = Path.Combine(folder, "PDF");
+        Assert.Equal(Path.Combine(folder, "PDF"), PrintServiceSettings.Load(File).hotfolder_path);
         settings.servers = ["https://a.example"];
+        Assert.Equal(["https://a.example"], PrintServiceSettings.Load(File).servers);
         settings.printers = [new SavedPrinter { Name = "Zebra", MediaWidthMm = 100, MediaHeightMm = 150,
             Shares = [new() { Server = "https://a.example", ShareName = "Lbl", Shared = true }] }];
-        settings.hotfolder_path = Path.Combine(folder, "PDF");
 
         var read = PrintServiceSettings.Load(File);
-        Assert.Equal(["https://a.example"], read.servers);
         var printer = Assert.Single(read.printers);
         Assert.Equal((100.0, 150.0), (printer.MediaWidthMm, printer.MediaHeightMm));
         Assert.Equal("Lbl", Assert.Single(printer.Shares).ShareName);
-        Assert.Equal(Path.Combine(folder, "PDF"), read.hotfolder_path);
+        Assert.Equal(["https://a.example"], read.servers);
     }
 
     [Fact]

@@ -49,9 +49,10 @@ public sealed class PrintServiceSettings
     {
         Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(file))!);
         File.WriteAllText(file, JsonSerializer.Serialize(
-            new Stored { servers = _servers, printers = _printers, hotfolder_path = _hotfolderPath },
-            new JsonSerializerOptions { WriteIndented = true }));
+            new Stored { servers = _servers, printers = _printers, hotfolder_path = _hotfolderPath }, Indented));
     }
+
+    static readonly JsonSerializerOptions Indented = new() { WriteIndented = true };
 
     /// <summary>The file's form. endpoint and printer_settings are the old form's, read only to upgrade it.</summary>
     sealed class Stored

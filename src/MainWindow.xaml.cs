@@ -369,8 +369,11 @@ public partial class MainWindow : Window
         DetailStatus.Text = "✓ " + UiText.Current.SavedAt(DateTime.Now.ToString("HH:mm"));
         // Awaited last, after the status already reads saved, so registration does not delay the
         // confirmation.
-        await Task.WhenAll(connections.Select(c => c.RegisterPrintersAsync()).ToList());
+        await RegisterPrintersAsync();
     }
+
+    /// Every connection tells its server the current share names.
+    public Task RegisterPrintersAsync() => Task.WhenAll(connections.Select(c => c.RegisterPrintersAsync()).ToList());
 
     void RefreshPrinters_Click(object sender, RoutedEventArgs e) => RefreshPrinters();
 

@@ -172,6 +172,7 @@ public partial class SetupWindow : Window
             row.Printer.SetShare(_server, row.Shared, row.ShareName);
         }
         _main.SaveChanges();
+        _ = _main.RegisterPrintersAsync();
         PrintersMessage.Text = "";
         ShowStep(3);
     }

@@ -12,10 +12,11 @@ namespace CallaVia.PrintClient;
 public sealed class PrinterRow : ObservableObject
 {
     readonly Func<IReadOnlyList<string>> servers;
+    IReadOnlyList<StatusParagraph> status = [];
 
     public Printer Printer { get; }
     public Func<IReadOnlyList<string>> Servers => servers;
-    public IReadOnlyList<StatusParagraph> Status { get; private set; } = [];
+    public IReadOnlyList<StatusParagraph> Status { get => status; private set => Set(ref status, value); }
 
     public PrinterRow(Printer printer, Func<IReadOnlyList<string>> servers)
     {

@@ -1,5 +1,6 @@
 using CallaVia.PrintClient;
 using CallaVia.PrintClient.Printing;
+using CallaVia.PrintClient.Ui;
 
 namespace CallaVia.PrintClient.Tests;
 
@@ -13,6 +14,24 @@ public class PrintersTests
         var printer = new Printer(name) { IsConnected = connected };
         printer.SetShare(server, true, shareName);
         return printer;
+    }
+
+    [Fact]
+    public void Row_status_lines_follow_sharing_and_connection_and_tell_the_list()
+    {
+        var text = UiText.Current;
+        var printer = new Printer("Zebra");
+        var row = new PrinterRow(printer, () => [A]);
+        Assert.Equal([text.CountShared(0), text.HiddenFromCallaVia], row.Status.Select(s => s.Text));
+
+        var changed = new List<string?>();
+        row.PropertyChanged += (_, e) => changed.Add(e.PropertyName);
+        printer.SetShare(A, true, "Zebra");
+        printer.IsConnected = false;
+        row.Refresh();
+
+        Assert.Equal(["Status"], changed);
+        Assert.Equal([text.NotConnected, text.SharedWith(ServerList.ShortName(A))], row.Status.Select(s => s.Text));
     }
 
     [Fact]

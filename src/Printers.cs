@@ -89,11 +89,12 @@ public class Printer
     }
 
     /// <summary>
-    /// One line per server, in the order given, naming each by its short name for the printer's
-    /// status.
+    /// One line per server, in the order given, for the printer's status: line i names by short
+    /// name, joined with ", ", the servers among the first i + 1 that this printer is shared on.
     /// </summary>
     public IReadOnlyList<string> FindConnectionIssues(IReadOnlyList<string> servers) =>
-        servers.Select(ServerList.ShortName).ToList();
+        servers.Select((_, i) => string.Join(", ", servers.Take(i + 1).Where(IsSharedOn).Select(ServerList.ShortName)))
+               .ToList();
 
     /// <summary>Stops sharing this printer on a server and forgets its share name there.</summary>
     public void RemoveShare(string server) =>

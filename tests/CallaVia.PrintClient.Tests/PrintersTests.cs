@@ -32,6 +32,15 @@ public class PrintersTests
 
         Assert.Equal(["Status"], changed);
         Assert.Equal([text.NotConnected, text.SharedWith(ServerList.ShortName(A))], row.Status.Select(s => s.Text));
+
+        string[] shops = ["https://shopa.example/printerhub", "https://shopb.example/printerhub"];
+        var two = new Printer("Brother");
+        two.SetShare(shops[0], true, "Brother");
+        var both = new PrinterRow(two, () => shops);
+        Assert.Equal(text.SharedWith("shopa"), both.Status[1].Text);
+        two.SetShare(shops[1], true, "Brother");
+        both.Refresh();
+        Assert.Equal(text.SharedWith("shopa, shopb"), both.Status[1].Text);
     }
 
     [Fact]

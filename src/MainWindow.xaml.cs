@@ -149,9 +149,10 @@ public partial class MainWindow : Window
         try
         {
             using var server = new LocalPrintServer();
-            var names = server.GetPrintQueues(
-                    [EnumeratedPrintQueueTypes.Local, EnumeratedPrintQueueTypes.Connections])
-                .Select(queue => queue.FullName)
+            using var queues = server.GetPrintQueues(
+                    [EnumeratedPrintQueueTypes.Local, EnumeratedPrintQueueTypes.Connections]);
+            var names = queues
+                .Select(queue => { using (queue) return queue.FullName; })
                 .ToList();
             lastPrinterLookupFailure = null;
             return names;
@@ -441,7 +442,7 @@ public partial class MainWindow : Window
             ok = await PrintOrSaveAsync(target, label,
                 () => CallaVia.BusinessLogic.ToolSystem.DownloadBytesAsync(TestLabelUrl), 1);
         });
-        TestButton.IsEnabled = true;
+        TestButton.IsEnabled = SelectedPrinter?.IsConnected == true;
         if (SelectedPrinter == target)
             DetailStatus.Text = !ok ? UiText.Current.TestFailed
                 : target.IsPDFHotfolder ? UiText.Current.TestSaved : UiText.Current.TestPrinted;

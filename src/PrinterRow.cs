@@ -37,7 +37,7 @@ public sealed class PrinterRow : ObservableObject
         Status =
         [
             printer.IsConnected ? new StatusParagraph(text.CountShared(sharedCount)) : new StatusParagraph(text.NotConnected),
-            printer.IsPDFHotfolder ? new StatusParagraph(text.SavedAsPdf) : new StatusParagraph(sharedCount > 0 ? text.SharedWith(lines[servers.Count - 1]) : text.HiddenFromCallaVia)
+            printer.IsPDFHotfolder ? new StatusParagraph(text.SavedAsPdf) : new StatusParagraph(sharedCount > 0 ? text.SharedWith(lines[^1]) : text.HiddenFromCallaVia)
         ];
     }
 }

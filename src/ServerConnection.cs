@@ -40,7 +40,8 @@ public sealed class ServerConnection
     private bool _wanted;
     /// <summary>Bumped by Start and Stop, so reconnect loops left behind by an old connection know to stop.</summary>
     private int _generation;
-    private int _keepAliveRunning;
+    /// <summary>The hub whose keep-alive loop runs, so each hub has at most one.</summary>
+    private HubConnection? _keepAliveHub;
     /// <summary>The last failure reported, so one that repeats is logged once.</summary>
     private string? _lastFailure;
 
@@ -180,9 +181,9 @@ public sealed class ServerConnection
     /// <summary>Asks the Hub "are you alive" until this connection is over.</summary>
     private async Task KeepAlive(HubConnection current)
     {
-        // Exchange sets the flag and returns its old value, so a call made while a loop runs
-        // returns at once.
-        if (Interlocked.Exchange(ref _keepAliveRunning, 1) == 1) return;
+        // Exchange records this hub and returns the one before, so a call made while a loop runs
+        // for the same hub returns at once; a new hub starts its own loop.
+        if (ReferenceEquals(Interlocked.Exchange(ref _keepAliveHub, current), current)) return;
         try
         {
             // Ends once the hub is replaced or cleared, or has stopped. While it is merely not
@@ -205,7 +206,8 @@ public sealed class ServerConnection
         }
         finally
         {
-            Interlocked.Exchange(ref _keepAliveRunning, 0);
+            // Clears only its own hub, so a loop that ends late leaves a newer hub's loop marked.
+            Interlocked.CompareExchange(ref _keepAliveHub, null, current);
         }
     }
 

@@ -29,8 +29,9 @@ public sealed class ClientUpdater(Func<int> pendingJobs, Func<DateTime?> lastJob
             if (!updater.IsInstalled) return Task.CompletedTask; // a developer copy, not an update
             return CheckAsync(updater);
         }
-        catch (Exception)
+        catch (Exception ex)
         {
+            log("Could not update the client: " + ex.Message);
             return Task.CompletedTask; // an unavailable service just means no updates this start
         }
     }

@@ -90,6 +90,8 @@ public static class PdfPrintEngine
             BackgroundColor = Windows.UI.Color.FromArgb(255, 255, 255, 255),
         });
 
+        // Rendering leaves the position at the end; the copy reads from the start.
+        stream.Seek(0);
         using var buffer = new MemoryStream();
         await stream.AsStreamForRead().CopyToAsync(buffer);
         return buffer.ToArray();

@@ -51,7 +51,7 @@ public partial class MainWindow : Window
     void ShowLogEntry(LogEntry entry) => Dispatcher.BeginInvoke(() =>
     {
         logRows.Insert(0, entry);
-        while (logRows.Count > 500) logRows.RemoveAt(logRows.Count - 1);
+        while (logRows.Count > ActivityLog.MaxEntries) logRows.RemoveAt(logRows.Count - 1);
     });
 
     const string HotfolderName = "PDF Hotfolder";

@@ -55,7 +55,7 @@ public sealed class PrintJobQueue
     private async Task RunAsync(Func<Task> job)
     {
         try { await job(); }
-        catch (Exception ex) { var failed = JobFailed; failed?.Invoke(ex); }
+        catch (Exception ex) { JobFailed?.Invoke(ex); }
         finally { Interlocked.Decrement(ref _pending); }
     }
 

@@ -30,10 +30,10 @@ public sealed class PrinterRow : ObservableObject
     public void Update(Printer printer, IReadOnlyList<string> servers)
     {
         var text = UiText.Current;
-        var lines = Printer.FindConnectionIssues(servers);
+        var lines = Printer.SharedOnLines(servers);
         var sharedCount = servers.Count(printer.IsSharedOn);
         // First line: the shared count, or not connected. Second: saved as PDF for the hotfolder,
-        // else the last entry of FindConnectionIssues when shared anywhere, else hidden.
+        // else the last entry of SharedOnLines when shared anywhere, else hidden.
         Status =
         [
             printer.IsConnected ? new StatusParagraph(text.CountShared(sharedCount)) : new StatusParagraph(text.NotConnected),

@@ -92,7 +92,7 @@ public class Printer
     /// One line per server, in the order given, for the printer's status: line i names by short
     /// name, joined with ", ", the servers among the first i + 1 that this printer is shared on.
     /// </summary>
-    public IReadOnlyList<string> FindConnectionIssues(IReadOnlyList<string> servers) =>
+    public IReadOnlyList<string> SharedOnLines(IReadOnlyList<string> servers) =>
         servers.Select((_, i) => string.Join(", ", servers.Take(i + 1).Where(IsSharedOn).Select(ServerList.ShortName)))
                .ToList();
 
